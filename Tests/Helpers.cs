@@ -29,6 +29,66 @@ namespace BackEnd.Tests
             return (int)programType.Assembly.EntryPoint.Invoke(null, new object[] { args });
         }
 
+        /// <summary>Starts the stand-in server on a free loopback port over the data folder; returns its base url.</summary>
+        public static string StartServer(string dataFolder)
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            var url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            new Thread(() => RunMain(typeof(StandInServer.Program), url, dataFolder)) { IsBackground = true }.Start();
+            for (int i = 0; i < 100; i++)
+            {
+                try { new System.Net.WebClient().DownloadString(url + "up?access_token=x"); }
+                catch (System.Net.WebException e) when (e.Response != null) { return url; }
+                catch (System.Net.WebException) { Thread.Sleep(100); }
+            }
+            throw new TimeoutException("the stand-in server did not start");
+        }
+
+        /// <summary>A private field of a form, such as one of its controls.</summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(owner);
+        }
+
+        /// <summary>The open form of that type, looked up from the form's own thread.</summary>
+        public static T Open<T>() where T : Form
+        {
+            return Application.OpenForms.Cast<Form>().OfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Runs a program (or a form) on this thread, while a timer on it takes the steps in turn: each step is tried
+        /// every 100 ms until it returns true (a step that opens a dialog holds the next one back). Every open form
+        /// is closed if the run has not ended after a minute.
+        /// </summary>
+        public static int Drive(Func<int> run, params Func<bool>[] steps)
+        {
+            int next = 0;
+            bool busy = false;
+            var started = DateTime.Now;
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (sender, e) =>
+            {
+                if (DateTime.Now - started > TimeSpan.FromMinutes(1))
+                {
+                    foreach (var form in Application.OpenForms.Cast<Form>().ToArray()) form.Close();
+                    return;
+                }
+                if (busy || next == steps.Length) return;
+                busy = true;
+                try { if (steps[next]()) next++; }
+                finally { busy = false; }
+            };
+            timer.Start();
+            var result = run();
+            timer.Dispose();
+            Assert.True(DateTime.Now - started < TimeSpan.FromMinutes(1), "the program did not end by itself");
+            Assert.Equal(steps.Length, next);
+            return result;
+        }
+
         /// <summary>Writes a workbook whose first sheet holds the rows; a null cell is left out of its row.</summary>
         public static void WriteXlsx(string path, params object[][] rows)
         {

@@ -130,7 +130,7 @@ namespace FgwSkyDrive
 		#endregion
 
 		#region [メンバ]定数
-			private static String requestUrl = "https://apis.live.net/v5.0/";
+			private static String requestUrl = Environment.GetEnvironmentVariable("SKYDRIVE_API_URL") ?? "https://apis.live.net/v5.0/";
 		#endregion
 
 		#region フォーム処理

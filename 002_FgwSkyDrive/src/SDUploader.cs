@@ -15,7 +15,7 @@ namespace FgwSkyDrive
             get { return _result; }
         }
 
-        private static string requestUrl = "https://apis.live.net/v5.0/";
+        private static string requestUrl = Environment.GetEnvironmentVariable("SKYDRIVE_API_URL") ?? "https://apis.live.net/v5.0/";
         private LiveConnectSession _session = null;
         private bool _cancel = false;
         private string _uploadFile = "";
