@@ -20,6 +20,7 @@ namespace FacebookUploader
             this.logTextBox = new System.Windows.Forms.TextBox();
             this.progressBar = new System.Windows.Forms.ProgressBar();
             this.uploadButton = new System.Windows.Forms.Button();
+            this.cancelButton = new System.Windows.Forms.Button();
             this.photoPreviewPixtureBox = new System.Windows.Forms.PictureBox();
             this.commentLabel = new System.Windows.Forms.Label();
             this.commentTextBox = new System.Windows.Forms.TextBox();
@@ -62,6 +63,16 @@ namespace FacebookUploader
             this.uploadButton.Text = "アップロード";
             this.uploadButton.UseVisualStyleBackColor = true;
             this.uploadButton.Click += new System.EventHandler(this.uploadButton_Click);
+            // 
+            // cancelButton
+            // 
+            this.cancelButton.Location = new System.Drawing.Point(367, 306);
+            this.cancelButton.Name = "cancelButton";
+            this.cancelButton.Size = new System.Drawing.Size(75, 23);
+            this.cancelButton.TabIndex = 6;
+            this.cancelButton.Text = "キャンセル";
+            this.cancelButton.UseVisualStyleBackColor = true;
+            this.cancelButton.Click += new System.EventHandler(this.cancelButton_Click);
             // 
             // photoPreviewPixtureBox
             // 
@@ -156,6 +167,7 @@ namespace FacebookUploader
             this.Controls.Add(this.logTextBox);
             this.Controls.Add(this.progressBar);
             this.Controls.Add(this.uploadButton);
+            this.Controls.Add(this.cancelButton);
             this.Controls.Add(this.photoPreviewPixtureBox);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
@@ -174,6 +186,7 @@ namespace FacebookUploader
         private System.Windows.Forms.TextBox logTextBox;
         private System.Windows.Forms.ProgressBar progressBar;
         private System.Windows.Forms.Button uploadButton;
+        private System.Windows.Forms.Button cancelButton;
         private System.Windows.Forms.PictureBox photoPreviewPixtureBox;
         private System.Windows.Forms.Label commentLabel;
         private System.Windows.Forms.TextBox commentTextBox;

@@ -1,5 +1,5 @@
-// STAND-IN: a small HTTP server in place of the SkyDrive API (apis.live.net) and the Facebook Graph API
-// (graph.facebook.com), which can't be had here. It answers only the requests that the programs make, and keeps its data
+// STAND-IN: a small HTTP server in place of the SkyDrive API (apis.live.net, SkyDrive.cs) and the Facebook Graph API
+// (graph.facebook.com, Graph.cs), which can't be had here. It answers only the requests that the programs make, and keeps its data
 // as plain files under DATA_FOLDER.
 // Start: StandInServer.exe http://127.0.0.1:PORT/ DATA_FOLDER
 using System;
@@ -25,6 +25,7 @@ namespace StandInServer
             listener.Prefixes.Add(args[0]);
             listener.Start();
             var skyDrive = new SkyDrive(Path.Combine(args[1], "skydrive"));
+            var graph = new Graph(Path.Combine(args[1], "facebook"));
             Console.WriteLine("listening on " + args[0]);
             while (true)
             {
@@ -34,12 +35,12 @@ namespace StandInServer
                     try
                     {
                         var path = context.Request.Url.AbsolutePath;
-                        if (string.IsNullOrEmpty(context.Request.QueryString["access_token"]))
+                        if (!path.StartsWith("/v5.0/"))
+                            graph.Handle(context, path.Trim('/').Split('/'));
+                        else if (string.IsNullOrEmpty(context.Request.QueryString["access_token"]))
                             Json(context, 401, Error("request_token_missing", "An access token is required."));
-                        else if (path.StartsWith("/v5.0/"))
-                            skyDrive.Handle(context, path.Substring("/v5.0/".Length).Split('/'));
                         else
-                            Json(context, 404, Error("request_resource_not_found", "No such resource."));
+                            skyDrive.Handle(context, path.Substring("/v5.0/".Length).Split('/'));
                     }
                     catch (Exception e)
                     {
