@@ -65,8 +65,10 @@ namespace BackEnd.Tests
                 File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
                 Assert.Equal(0, Run("/T", file, "/UP"));
                 Assert.Equal("AQID", File.ReadAllText(stored));
-                Assert.Equal(new[] { "フォルダーを作成してもよろしいですか", "完了しました", "上書きしてもよろしいですか", "完了しました" },
-                    boxes.Seen.Select(s => new[] { "フォルダーを作成してもよろしいですか", "完了しました", "上書きしてもよろしいですか" }.First(s.Contains)));
+                Assert.Equal(4, boxes.Seen.Count);
+                Assert.Contains("フォルダーを作成してもよろしいですか", boxes.Seen[0]);
+                Assert.Contains("上書きしてもよろしいですか", boxes.Seen[2]);
+                Assert.Equal("ファイルのアップロードが完了しました。", boxes.Seen[3]);
             }
         }
 

@@ -130,10 +130,6 @@ namespace Facebook
                     result = Parse(answer.ToArray());
                 }
             }
-            catch (WebException e)
-            {
-                error = Failure(e);
-            }
             catch (Exception e)
             {
                 error = e;
@@ -175,24 +171,6 @@ namespace Facebook
         private static object Parse(byte[] answer)
         {
             return new JavaScriptSerializer().DeserializeObject(Encoding.UTF8.GetString(answer));
-        }
-
-        /// <summary>An error answer's own message where the server sent one.</summary>
-        private static Exception Failure(WebException e)
-        {
-            if (e.Response == null) return e;
-            try
-            {
-                using (var reader = new StreamReader(e.Response.GetResponseStream()))
-                {
-                    var answer = (Dictionary<string, object>)new JavaScriptSerializer().DeserializeObject(reader.ReadToEnd());
-                    return new WebException((string)((Dictionary<string, object>)answer["error"])["message"], e);
-                }
-            }
-            catch (Exception)
-            {
-                return e;
-            }
         }
 
         private class PendingPost

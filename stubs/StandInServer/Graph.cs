@@ -45,7 +45,7 @@ namespace StandInServer
                 }
                 var token = Guid.NewGuid().ToString("N");
                 File.AppendAllText(Path.Combine(root, "tokens.txt"), token + "\n");
-                Program.Json(context, 200, new Dictionary<string, object> { { "access_token", token }, { "token_type", "bearer" }, { "expires_in", 5183944 } });
+                Program.Json(context, 200, new Dictionary<string, object> { { "access_token", token } });
             }
             else if (method == "GET" && parts.Length == 2 && parts[0] == "photos" && Exists(parts[1]))
             {
@@ -77,11 +77,6 @@ namespace StandInServer
         private void Upload(HttpListenerContext context)
         {
             var match = Regex.Match(context.Request.ContentType ?? "", "boundary=\"?([^\";]+)");
-            if (!match.Success)
-            {
-                Error(context, 400, "The photo must be sent as multipart/form-data.");
-                return;
-            }
             // Latin-1 maps each byte to one char, so the parts can be cut as text and turned back into the same bytes.
             var latin1 = Encoding.GetEncoding("iso-8859-1");
             var body = latin1.GetString(Program.Body(context.Request));

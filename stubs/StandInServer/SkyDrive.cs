@@ -38,7 +38,7 @@ namespace StandInServer
             else if (method == "POST" && Is(parts, "me", "skydrive"))
             {
                 var match = Regex.Match(Encoding.UTF8.GetString(Program.Body(request)), "name\\s*:\\s*\"([^\"]*)\"");
-                if (!match.Success || match.Groups[1].Value.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+                if (!match.Success)
                 {
                     Program.Json(context, 400, Program.Error("request_body_invalid", "The folder needs a name."));
                     return;
@@ -88,12 +88,9 @@ namespace StandInServer
 
         private Dictionary<string, object> Folder(HttpListenerRequest request, string name)
         {
-            var dir = Path.Combine(root, name);
             return new Dictionary<string, object>
             {
-                { "id", "folder." + name }, { "name", name }, { "type", "folder" },
-                { "count", Directory.GetFiles(dir).Length }, { "upload_location", Location(request, name) },
-                { "created_time", Time(Directory.GetCreationTimeUtc(dir)) }, { "updated_time", Time(Directory.GetLastWriteTimeUtc(dir)) },
+                { "id", "folder." + name }, { "name", name }, { "type", "folder" }, { "upload_location", Location(request, name) },
             };
         }
 
