@@ -48,9 +48,16 @@ namespace BackEnd.Tests
             Environment.SetEnvironmentVariable("SIGNIN_STANDIN", "deny");
             using (var boxes = new MessageBoxes())
             {
-                Assert.Equal(99, Run("/UP", MakeFile(TempDir(), "a.zip", 10)));
+                Assert.Equal(99, Drive(() => Run("/UP", MakeFile(TempDir(), "a.zip", 10))));
                 Assert.Equal(new[] { "サインインがキャンセルされました" }, boxes.Seen);
             }
+        }
+
+        [Fact]
+        public void SignInSessionExpiresAfterTheGivenSecondsFromNow()
+        {
+            var session = SDLib.SignIn();
+            Assert.InRange(session.Expires, DateTimeOffset.Now.AddSeconds(3590), DateTimeOffset.Now.AddSeconds(3600));
         }
 
         [Fact]
@@ -82,6 +89,18 @@ namespace BackEnd.Tests
                 Assert.Equal(0, Run("/UP", file, "/Z"));
             }
             Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(Backup, "backup.zip")));
+        }
+
+        [Fact]
+        public void UploadReportsAFileThatCannotBeRead()
+        {
+            var file = MakeFile(TempDir(), "a.zip", 10);
+            using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            using (var boxes = new MessageBoxes())
+            {
+                Assert.Equal(SDLib.ERROR_UPLOADFGWFILE, Run("/UP", file));
+                Assert.StartsWith("ファイルのアップロードに失敗しました。", boxes.Seen.Single());
+            }
         }
 
         [Fact]
@@ -187,6 +206,21 @@ namespace BackEnd.Tests
             {
                 Assert.Equal(SDLib.CANCEL_FORM, Drive(() => Run("/DW", target), Pick("large.zip", new List<string>(), cancel: true),
                     () => boxes.Saw("ダウンロードをキャンセルしました。") && Field<ListView>(Open<SDDownloader>(), "FileList").Items.Count == 1,
+                    () => { Open<SDDownloader>().Close(); return true; }));
+            }
+            Assert.Empty(Directory.GetFiles(target));
+        }
+
+        [Fact]
+        public void DownloadReportsATextFileThatIsNotBase64AndListsTheFilesAgain()
+        {
+            Directory.CreateDirectory(Backup);
+            File.WriteAllText(Path.Combine(Backup, "bad.txt"), "not base64!");
+            var target = TempDir();
+            using (var boxes = new MessageBoxes(text => DialogResult.Yes))
+            {
+                Assert.Equal(SDLib.CANCEL_FORM, Drive(() => Run("/DW", target), Pick("bad.txt", new List<string>()),
+                    () => boxes.Saw("ダウンロードに失敗しました。") && Field<ListView>(Open<SDDownloader>(), "FileList").Enabled,
                     () => { Open<SDDownloader>().Close(); return true; }));
             }
             Assert.Empty(Directory.GetFiles(target));

@@ -526,7 +526,12 @@ namespace FgwSkyDrive
 				BtnCancel.Enabled = false;
 				PrBar.Enabled = false;
 
-				int[] dlResult = (int[])e.Result;
+				// A worker that threw has no result: its error is shown and the list is loaded again.
+				if (e.Error != null)
+				{
+					SDLib.ErrorMessage(String.Format("ダウンロードに失敗しました。\n{0}", e.Error.Message));
+				}
+				int[] dlResult = (e.Error == null) ? (int[])e.Result : new int[] { 0, 0 };
 				int dlCount = dlResult[0];
 				int okCount = dlResult[1];
 				// Only closes with SUCCESS when nothing was cancelled and at least one file was

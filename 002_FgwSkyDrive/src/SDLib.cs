@@ -91,6 +91,7 @@ namespace FgwSkyDrive
 				// ends with OK, otherwise a message is shown and null is returned.
 				SDSignIn SignIn = new SDSignIn();
 				DialogResult result = SignIn.ShowDialog();
+				SignIn.Dispose();
 				if (result == DialogResult.OK)
 				{
 					return SignIn.Session;

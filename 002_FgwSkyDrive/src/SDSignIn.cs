@@ -102,8 +102,8 @@ namespace FgwSkyDrive
 			if (CheckSignIn(e.Url, SDSignIn.RedirectUrl))
 			{
                 // The implicit flow returns tokens in the fragment; Substring(1) drops the leading
-                // '#', so this assumes a matching URL always carries a non-empty fragment.
-                Dictionary<string, string> respon = Param.Parse(e.Url.Fragment.Substring(1));
+                // '#'. Without a fragment, as when consent is declined, the error is in the query.
+                Dictionary<string, string> respon = Param.Parse(e.Url.Fragment != "" ? e.Url.Fragment.Substring(1) : e.Url.Query);
 
                 if (respon.ContainsKey("access_token"))
                 {
@@ -116,7 +116,7 @@ namespace FgwSkyDrive
                         _session.AuthenticationToken = respon["authentication_token"];
 
                     if (respon.ContainsKey("expires_in"))
-                        _session.Expires = DateTimeOffset.MinValue.AddSeconds(int.Parse(respon["expires_in"]));
+                        _session.Expires = DateTimeOffset.Now.AddSeconds(int.Parse(respon["expires_in"]));
 
                     if (respon.ContainsKey("refresh_token"))
                         _session.RefreshToken = respon["refresh_token"];

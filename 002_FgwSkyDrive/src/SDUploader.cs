@@ -650,7 +650,13 @@ namespace FgwSkyDrive
         // 非同期アップロードの処理完了
         private void UploadWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The form closes whatever the outcome, and the caller reads Result afterwards.
+            // The form closes whatever the outcome, and the caller reads Result afterwards; a worker
+            // that threw, such as on a file that can't be read, counts as a failed upload.
+            if (e.Error != null)
+            {
+                SDLib.ErrorMessage(string.Format("ファイルのアップロードに失敗しました。\n{0}", e.Error.Message));
+                this._result = -5;
+            }
             this.Close();
             return;
         }

@@ -2,7 +2,8 @@
 // Debian's Mono has no working engine, so this one draws and loads nothing. Navigation.Go(url) raises LoadStarted and
 // LoadFinished(url) later, posted on the UI thread, which WebBrowser turns into DocumentCompleted. It also stands in for
 // the person at a sign-in page: a url whose query holds redirect_uri goes on to redirect_uri with a new token in the
-// fragment (response_type=token) or a new code in the query, or with error=access_denied when SIGNIN_STANDIN=deny.
+// fragment (response_type=token) or a new code in the query, or with error=access_denied in the query when
+// SIGNIN_STANDIN=deny.
 // Members that nothing calls stay empty.
 using System;
 using System.Threading;
@@ -44,9 +45,10 @@ namespace Mono.WebKit
             var redirect = query["redirect_uri"];
             if (redirect == null) return;
 
-            var token = query["response_type"] == "token";
+            var deny = Environment.GetEnvironmentVariable("SIGNIN_STANDIN") == "deny";
+            var token = query["response_type"] == "token" && !deny;
             string answer;
-            if (Environment.GetEnvironmentVariable("SIGNIN_STANDIN") == "deny")
+            if (deny)
                 answer = "error=access_denied";
             else if (token)
                 answer = "access_token=" + Guid.NewGuid().ToString("N") + "&token_type=bearer&expires_in=3600&scope=" + Uri.EscapeDataString(query["scope"] ?? "");
