@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using AddressBookConverter;
+using DocumentFormat.OpenXml.Spreadsheet;
 using Xunit;
 using static BackEnd.Tests.Helpers;
 
@@ -16,7 +17,8 @@ namespace BackEnd.Tests
             var book = Path.Combine(dir, "book.xlsx");
             WriteXlsx(book,
                 new object[] { "氏名", "電話", "住所", "住所", "誕生日" },
-                new object[] { "山田 太郎", 312345678, "東京都", "千代田区", 32874 },
+                new object[] { "山田 太郎", 312345678, "東京都", new SharedStringItem(new Run(new Text("千代田")),
+                    new Run(new RunProperties(new Bold()), new Text("区")), new PhoneticRun(new Text("チヨダク"))), 32874 },
                 new object[] { "佐藤, \"花子\"", null, "大阪府" });
             return book;
         }

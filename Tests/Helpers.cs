@@ -89,7 +89,10 @@ namespace BackEnd.Tests
             return result;
         }
 
-        /// <summary>Writes a workbook whose first sheet holds the rows; a null cell is left out of its row.</summary>
+        /// <summary>
+        /// Writes a workbook whose first sheet holds the rows; a null cell is left out of its row, and a string or a
+        /// SharedStringItem goes into the shared string table.
+        /// </summary>
         public static void WriteXlsx(string path, params object[][] rows)
         {
             using (var doc = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook))
@@ -108,9 +111,9 @@ namespace BackEnd.Tests
                         var value = rows[r][c];
                         if (value == null) continue;
                         var cell = new Cell { CellReference = ((char)('A' + c)).ToString() + (r + 1) };
-                        if (value is string)
+                        if (value is string || value is SharedStringItem)
                         {
-                            strings.SharedStringTable.AppendChild(new SharedStringItem(new Text((string)value)));
+                            strings.SharedStringTable.AppendChild(value as SharedStringItem ?? new SharedStringItem(new Text((string)value)));
                             cell.DataType = CellValues.SharedString;
                             cell.CellValue = new CellValue((strings.SharedStringTable.Count() - 1).ToString());
                         }

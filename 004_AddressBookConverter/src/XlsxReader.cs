@@ -86,10 +86,11 @@ namespace AddressBookConverter
                 {
                     case DocumentFormat.OpenXml.Spreadsheet.CellValues.SharedString:
                         // For a shared-string cell the value is an index into the shared string
-                        // table, and the displayed text is that item's first child.
-                        cellValue = workbookPart.SharedStringTablePart.SharedStringTable
+                        // table, and the displayed text is that item's text or all its rich-text
+                        // runs, without the phonetic (furigana) runs.
+                        cellValue = string.Concat(workbookPart.SharedStringTablePart.SharedStringTable
                             .Elements<DocumentFormat.OpenXml.Spreadsheet.SharedStringItem>().ElementAt(Convert.ToInt32(cell.CellValue.Text))
-                            .FirstOrDefault().InnerText;
+                            .Where(e => !(e is DocumentFormat.OpenXml.Spreadsheet.PhoneticRun)).Select(e => e.InnerText));
                         break;
                 }
             }
