@@ -140,6 +140,36 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void AFailedLinkRequestStillEndsTheUpload()
+        {
+            Exception escaped = null;
+            using (var boxes = new MessageBoxes())
+            {
+                Assert.Equal(0, Run(() =>
+                    {
+                        if (!Ready()) return false;
+                        // Once the post is done, the link request finds no server.
+                        var form = Open<MainForm>();
+                        var client = Field<Facebook.FacebookClient>(form, "<FacebookClient>k__BackingField");
+                        var handler = (EventHandler<Facebook.FacebookApiEventArgs>)Delegate.CreateDelegate(
+                            typeof(EventHandler<Facebook.FacebookApiEventArgs>), form, "FileUpload_PostCompleted");
+                        client.PostCompleted -= handler;
+                        client.PostCompleted += (sender, e) =>
+                        {
+                            Environment.SetEnvironmentVariable("FACEBOOK_GRAPH_URL", "http://127.0.0.1:1");
+                            try { handler(sender, e); }
+                            catch (Exception error) { escaped = error; form.BeginInvoke((Action)form.Dispose); }
+                        };
+                        return true;
+                    },
+                    Upload("", 0, browser: true)));
+                Assert.Null(escaped);
+                Assert.Equal(new[] { "アップロードに成功しました。筆ぐるめに戻ります。" }, boxes.Seen);
+            }
+            Assert.Single(Directory.GetFiles(Photos, "*.json"));
+        }
+
+        [Fact]
         public void CancelStopsTheUploadAndGivesTheControlsBack()
         {
             var large = new byte[30000000];

@@ -271,13 +271,20 @@ namespace FacebookUploader
                     dynamic fields = new ExpandoObject();
                     fields.fields = "link";
 
-                    dynamic query = FacebookClient.Get(
-                        String.Format(@"/v2.0/{0}", result["id"]), fields
-                    );
+                    try
+                    {
+                        dynamic query = FacebookClient.Get(
+                            String.Format(@"/v2.0/{0}", result["id"]), fields
+                        );
 
-                    // The photo link is fetched only when the user asked to open it in a browser.
-                    // MainForm_FormClosed opens it after the dialog closes.
-                    ImageLinkUrl = new Uri(query["link"]);
+                        // The photo link is fetched only when the user asked to open it in a browser.
+                        // MainForm_FormClosed opens it after the dialog closes.
+                        ImageLinkUrl = new Uri(query["link"]);
+                    }
+                    catch (Exception)
+                    {
+                        // The post has succeeded: a link that can't be had is only left unopened.
+                    }
                 }
 
                 logMessage = string.Format("アップロード完了しました。[{0}]", this.UploadFileName);
