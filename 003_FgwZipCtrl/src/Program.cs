@@ -115,27 +115,28 @@ namespace FgwZipCtrl
         //作成
         public static void RunZip(System.String strRunZipDir, System.String strZipPath, System.String strInPassword)
         {
-            Ionic.Zip.ZipFile zipCtrl = new Ionic.Zip.ZipFile();
-
-            // Code page 932 is Shift_JIS. AsNecessary writes it only for entry names that plain
-            // encoding cannot hold, and UnZip reads names back with the same code page.
-            zipCtrl.AlternateEncoding = System.Text.Encoding.GetEncoding(932);
-            zipCtrl.AlternateEncodingUsage = Ionic.Zip.ZipOption.AsNecessary;
-
-            zipCtrl.CompressionLevel = Ionic.Zlib.CompressionLevel.BestCompression;
-            zipCtrl.CompressionMethod = Ionic.Zip.CompressionMethod.Deflate;
-            // An empty password means no encryption. Otherwise the password applies to every entry
-            // added after this point.
-            if (!strInPassword.Equals(""))
+            using (Ionic.Zip.ZipFile zipCtrl = new Ionic.Zip.ZipFile())
             {
-                zipCtrl.Password = strInPassword;
-                zipCtrl.Encryption = Ionic.Zip.EncryptionAlgorithm.WinZipAes256;
-            }
+                // Code page 932 is Shift_JIS. AsNecessary writes it only for entry names that plain
+                // encoding cannot hold, and UnZip reads names back with the same code page.
+                zipCtrl.AlternateEncoding = System.Text.Encoding.GetEncoding(932);
+                zipCtrl.AlternateEncodingUsage = Ionic.Zip.ZipOption.AsNecessary;
 
-            // Entries are stored relative to this folder, so UnZip recreates the same layout under
-            // its target folder.
-            zipCtrl.AddDirectory(strRunZipDir);
-            zipCtrl.Save(strZipPath);
+                zipCtrl.CompressionLevel = Ionic.Zlib.CompressionLevel.BestCompression;
+                zipCtrl.CompressionMethod = Ionic.Zip.CompressionMethod.Deflate;
+                // An empty password means no encryption. Otherwise the password applies to every entry
+                // added after this point.
+                if (!strInPassword.Equals(""))
+                {
+                    zipCtrl.Password = strInPassword;
+                    zipCtrl.Encryption = Ionic.Zip.EncryptionAlgorithm.WinZipAes256;
+                }
+
+                // Entries are stored relative to this folder, so UnZip recreates the same layout under
+                // its target folder.
+                zipCtrl.AddDirectory(strRunZipDir);
+                zipCtrl.Save(strZipPath);
+            }
         }
 
         //解凍
@@ -146,17 +147,18 @@ namespace FgwZipCtrl
             readOptions.Encoding = System.Text.Encoding.GetEncoding(932);
 
             //Zipロード
-            Ionic.Zip.ZipFile zipCtrl = Ionic.Zip.ZipFile.Read(strZipPath, readOptions);
-
-            //内容
-            zipCtrl.ExtractExistingFile = Ionic.Zip.ExtractExistingFileAction.OverwriteSilently;    //警告を表示せず上書き
-            // For an archive without encryption, no password is set. A wrong password for an
-            // encrypted archive throws BadPasswordException during extraction, which Main reports.
-            if (!strInPassword.Equals(""))
+            using (Ionic.Zip.ZipFile zipCtrl = Ionic.Zip.ZipFile.Read(strZipPath, readOptions))
             {
-                zipCtrl.Password = strInPassword;
+                //内容
+                zipCtrl.ExtractExistingFile = Ionic.Zip.ExtractExistingFileAction.OverwriteSilently;    //警告を表示せず上書き
+                // For an archive without encryption, no password is set. A wrong password for an
+                // encrypted archive throws BadPasswordException during extraction, which Main reports.
+                if (!strInPassword.Equals(""))
+                {
+                    zipCtrl.Password = strInPassword;
+                }
+                zipCtrl.ExtractAll(strUnZipDir);
             }
-            zipCtrl.ExtractAll(strUnZipDir);
         }
     }
 }
