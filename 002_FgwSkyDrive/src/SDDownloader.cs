@@ -361,7 +361,7 @@ namespace FgwSkyDrive
 					for( i = 0; i < DLFileList.Count; i ++) {
 						SDData_File dataFile = (SDData_File)DLFileList[i];
 						// 20MBを超えるファイルは対象外
-						if(dataFile.size > 20971520) {
+						if(dataFile.size > SDLib.MAX_BASE64_SIZE) {
 							// エラーメッセージを表示する
 							SDLib.ErrorMessage(SDLib.CAUTION_MESSAGE_DL_FILESIZE);
 						}

@@ -25,7 +25,7 @@ namespace FgwSkyDrive
         /// large, -2 to -6 per failed step below. It starts at 1, so a plain close counts as
         /// cancelled.
         /// </summary>
-        private int _result = 1;
+        private int _result = SDLib.CANCEL_FORM;
 
         public SDUploader(string strFile, string strTxtZip)
         {
@@ -170,7 +170,7 @@ namespace FgwSkyDrive
 
             if (this._session == null)
             {
-                this._result = 99;
+                this._result = SDLib.CANCEL_SIGNIN;
                 this.Close();
                 return;
             }
@@ -230,20 +230,20 @@ namespace FgwSkyDrive
             if (reqStat.Cancel)
             {
                 SDLib.InfoMessage("処理がキャンセルされました。");
-                this._result = 1;
+                this._result = SDLib.CANCEL_FORM;
                 return null;
             }
             else if (reqStat.ErrorMessage != "")
             {
                 string msg = string.Format("SkyDriveへのアクセスに失敗しました。\n{0}", reqStat.ErrorMessage);
                 SDLib.ErrorMessage(msg);
-                this._result = -2;
+                this._result = SDLib.ERROR_GETSKYDRIVEFOLDERS;
                 return null;
             }
             else if (reqStat.JsonResult.JsonObj == null)
             {
                 SDLib.ErrorMessage("SkyDriveへのアクセスに失敗しました。");
-                this._result = -2;
+                this._result = SDLib.ERROR_GETSKYDRIVEFOLDERS;
                 return null;
             }
             else
@@ -285,20 +285,20 @@ namespace FgwSkyDrive
             if (sdus.RequestStatus.Cancel)
             {
                 SDLib.InfoMessage("処理がキャンセルされました。");
-                this._result = 1;
+                this._result = SDLib.CANCEL_FORM;
                 return null;
             }
             else if (sdus.RequestStatus.ErrorMessage != "")
             {
                 string msg = string.Format("「筆ぐるめバックアップ」フォルダーの作成に失敗しました。\n{0}", sdus.RequestStatus.ErrorMessage);
                 SDLib.ErrorMessage(msg);
-                this._result = -3;
+                this._result = SDLib.ERROR_MAKEFGWFOLDER;
                 return null;
             }
             else if (sdus.RequestStatus.JsonResult.JsonObj == null)
             {
                 SDLib.ErrorMessage("「筆ぐるめバックアップ」フォルダーの作成に失敗しました。");
-                this._result = -3;
+                this._result = SDLib.ERROR_MAKEFGWFOLDER;
                 return null;
             }
             else
@@ -336,20 +336,20 @@ namespace FgwSkyDrive
             if (sdus.RequestStatus.Cancel)
             {
                 SDLib.InfoMessage("処理がキャンセルされました。");
-                this._result = 1;
+                this._result = SDLib.CANCEL_FORM;
                 return null;
             }
             else if (sdus.RequestStatus.ErrorMessage != "")
             {
                 string msg = string.Format("{0}の設定変更に失敗しました。\n{1}", objName, sdus.RequestStatus.ErrorMessage);
                 SDLib.ErrorMessage(msg);
-                this._result = -6;
+                this._result = SDLib.ERROR_RENAMEUPLOADEDFILE;
                 return null;
             }
             else if (sdus.RequestStatus.JsonResult.JsonObj == null)
             {
                 SDLib.ErrorMessage(string.Format("{0}の設定変更に失敗しました。", objName));
-                this._result = -6;
+                this._result = SDLib.ERROR_RENAMEUPLOADEDFILE;
                 return null;
             }
             else
@@ -392,20 +392,20 @@ namespace FgwSkyDrive
             if (reqStat.Cancel)
             {
                 SDLib.InfoMessage("処理がキャンセルされました。");
-                this._result = 1;
+                this._result = SDLib.CANCEL_FORM;
                 return null;
             }
             else if (reqStat.ErrorMessage != "")
             {
                 string msg = string.Format("「筆ぐるめバックアップ」フォルダーの展開に失敗しました。\n{0}", reqStat.ErrorMessage);
                 SDLib.ErrorMessage(msg);
-                this._result = -4;
+                this._result = SDLib.ERROR_GETFGWFILES;
                 return null;
             }
             else if (reqStat.JsonResult.JsonObj == null)
             {
                 SDLib.ErrorMessage("「筆ぐるめバックアップ」フォルダーの展開に失敗しました。");
-                this._result = -4;
+                this._result = SDLib.ERROR_GETFGWFILES;
                 return null;
             }
             else
@@ -445,20 +445,20 @@ namespace FgwSkyDrive
             if (sdus.RequestStatus.Cancel)
             {
                 SDLib.InfoMessage("処理がキャンセルされました。");
-                this._result = 1;
+                this._result = SDLib.CANCEL_FORM;
                 return null;
             }
             else if (sdus.RequestStatus.ErrorMessage != "")
             {
                 string msg = string.Format("ファイルのアップロードに失敗しました。\n{0}", sdus.RequestStatus.ErrorMessage);
                 SDLib.ErrorMessage(msg);
-                this._result = -5;
+                this._result = SDLib.ERROR_UPLOADFGWFILE;
                 return null;
             }
             else if (sdus.RequestStatus.JsonResult.JsonObj == null)
             {
                 SDLib.ErrorMessage("ファイルのアップロードに失敗しました。");
-                this._result = -5;
+                this._result = SDLib.ERROR_UPLOADFGWFILE;
                 return null;
             }
             else
@@ -532,10 +532,10 @@ namespace FgwSkyDrive
 
                 // The limit is 20971520 characters (20 × 1024 × 1024), checked on the Base64 text,
                 // so the raw file may be about 15 MB at most.
-                if (strTxtBase64.Length > 20971520)
+                if (strTxtBase64.Length > SDLib.MAX_BASE64_SIZE)
                 {
                     SDLib.InfoMessage("一度に送信するファイルサイズが大きいです。ファイルを減らすなどして対応して下さい。");
-                    this._result = -1;
+                    this._result = SDLib.ERROR_BASE64SIZEMAX;
                     return;
                 }
 
@@ -611,7 +611,7 @@ namespace FgwSkyDrive
             {
                 // e.Result and _result are set only on full success; every early return leaves
                 // e.Result false.
-                this._result = 0;
+                this._result = SDLib.SUCCESS;
                 e.Result = true;
                 SDLib.InfoMessage("ファイルのアップロードが完了しました。");
             }
@@ -655,7 +655,7 @@ namespace FgwSkyDrive
             if (e.Error != null)
             {
                 SDLib.ErrorMessage(string.Format("ファイルのアップロードに失敗しました。\n{0}", e.Error.Message));
-                this._result = -5;
+                this._result = SDLib.ERROR_UPLOADFGWFILE;
             }
             this.Close();
             return;
