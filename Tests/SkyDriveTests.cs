@@ -246,12 +246,12 @@ namespace BackEnd.Tests
         private static object Read(int kind, string json)
         {
             var result = new JsonResult(kind, null);
-            SDLib.serealizeJsonData(new MemoryStream(Encoding.UTF8.GetBytes(json)), result);
+            SDLib.deserializeJsonData(new MemoryStream(Encoding.UTF8.GetBytes(json)), result);
             return result.JsonObj;
         }
 
         [Fact]
-        public void SerealizeJsonDataReadsEachKind()
+        public void DeserializeJsonDataReadsEachKind()
         {
             var folders = (SDFolders)Read(JsonResult.FOLDERS, "{\"data\":[{\"id\":\"f\",\"name\":\"n\",\"type\":\"folder\",\"upload_location\":\"u/\"}]}");
             Assert.Equal("u/", folders.data.Single().upload_location);
@@ -261,7 +261,7 @@ namespace BackEnd.Tests
             Assert.Equal("s", ((SDUpload)Read(JsonResult.UPLOAD, "{\"id\":\"i\",\"source\":\"s\"}")).source);
             Assert.Equal("n", ((SDData_Base)Read(JsonResult.FOLDER, "{\"id\":\"i\",\"name\":\"n\"}")).name);
             Assert.Equal("s", ((SDData_File)Read(JsonResult.FILE, "{\"id\":\"i\",\"source\":\"s\"}")).source);
-            Assert.Equal(Encoding.UTF8.GetBytes("raw"), Read(JsonResult.CANCEL_SIGNIN, "raw"));
+            Assert.Equal(Encoding.UTF8.GetBytes("raw"), Read(JsonResult.BINARY, "raw"));
             Assert.Null(Read(5, "{}"));
         }
     }

@@ -36,8 +36,8 @@ namespace FgwSkyDrive
             var parameters =
                 source.Split('&')
                 .Select(e => e.Split('='))
-                .Select(e => new { Key = e[0], Vale = HttpUtility.UrlDecode(e[1]) })
-                .ToDictionary(e => e.Key, e => e.Vale);
+                .Select(e => new { Key = e[0], Value = HttpUtility.UrlDecode(e[1]) })
+                .ToDictionary(e => e.Key, e => e.Value);
             Parameters = parameters;
             return Parameters;
         }

@@ -1,7 +1,7 @@
 namespace FgwSkyDrive
 {
     /// <summary>
-    /// SDUploader のリクエスト種別。値は SDLib.serealizeJsonData が読み分ける JsonKind の種別
+    /// SDUploader のリクエスト種別。値は SDLib.deserializeJsonData が読み分ける JsonKind の種別
     /// </summary>
     public enum REQUEST_TYPE
     {

@@ -61,11 +61,11 @@ namespace FgwSkyDrive
 				else
 				{
 					// The result bytes are parsed according to the JsonKind chosen by the caller.
-					// For the CANCEL_SIGNIN kind the raw bytes are stored as they are instead of
+					// For the BINARY kind the raw bytes are stored as they are instead of
 					// being parsed.
 					sdrs.Percent = PrBar.Maximum;
 					MemoryStream ms = new MemoryStream(e.Result);
-					SDLib.serealizeJsonData(ms, sdrs.JsonResult);
+					SDLib.deserializeJsonData(ms, sdrs.JsonResult);
 					sdrs.Event.Set(); //処理終了
 				}
 			}
@@ -178,7 +178,7 @@ namespace FgwSkyDrive
 					//フォルダ一覧のJSONを取得する
 					string accesspath = requestUrl + "me/skydrive/files";
 					accesspath = SDLib.pathAppend(accesspath, "access_token", _session.AccessToken);
-					JsonResult jsonresult = new JsonResult(SDLib.SUCCESS, null);
+					JsonResult jsonresult = new JsonResult(JsonResult.FOLDERS, null);
 					SDRequestStatus sdrs = new SDRequestStatus(accesspath, jsonresult, SDLib.LBL_GETTING_FGWFOLDER);
 					//進捗状況を報告
 					bw.ReportProgress(sdrs.Percent, sdrs.LblMessage);
@@ -407,12 +407,12 @@ namespace FgwSkyDrive
 					string selectedFileSource = selectedData.source;
 					string selectedFileName = selectedData.name;
 					// ファイル名の拡張子を.zipにしたファイル名を作成
-					string selectedFileNameWithoutExt = System.IO.Path.GetFileNameWithoutExtension(selectedFileName) + ".zip";
+					string zipFileName = System.IO.Path.GetFileNameWithoutExtension(selectedFileName) + ".zip";
 
 					string accesspath = SDLib.pathAppend(selectedFileSource, "access_token", _session.AccessToken);
-					// CANCEL_SIGNIN makes serealizeJsonData keep the raw response bytes instead of
+					// BINARY makes deserializeJsonData keep the raw response bytes instead of
 					// parsing them as JSON.
-					JsonResult jsr = new JsonResult(JsonResult.CANCEL_SIGNIN, null);	//byte[]としてダウンロードするため、JsonResult.CANCEL_SIGNINを指定する
+					JsonResult jsr = new JsonResult(JsonResult.BINARY, null);	//byte[]としてダウンロードするため、JsonResult.BINARYを指定する
 					string lblMessage = String.Format(SDLib.LBL_DOWNLOADING, selectedFileName);
 					SDRequestStatus sdrs = new SDRequestStatus(accesspath, jsr, lblMessage);
 					//非同期ダウンロード
@@ -460,10 +460,10 @@ namespace FgwSkyDrive
 
 						// Both branches save under the original name with its extension changed to
 						// .zip. For example "data.txt" becomes "data.zip".
-						localFilePath = this._directory + selectedFileNameWithoutExt;
+						localFilePath = this._directory + zipFileName;
 					}
 					else if (Path.GetExtension(selectedFileName) == ".zip")  {
-						localFilePath = this._directory + selectedFileNameWithoutExt;
+						localFilePath = this._directory + zipFileName;
 					}
 					else {
 						continue;	// 対象外の拡張子は飛ばす

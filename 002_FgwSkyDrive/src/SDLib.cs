@@ -115,46 +115,46 @@ namespace FgwSkyDrive
 			/// Sets JsonObj according to JsonKind. For an unknown kind JsonObj stays null, and
 			/// callers treat that as a failure. Malformed JSON makes ReadObject throw.
 			/// </summary>
-			public static void serealizeJsonData(MemoryStream ms, JsonResult jr)
+			public static void deserializeJsonData(MemoryStream ms, JsonResult jr)
 			{
 				if (jr.JsonKind == JsonResult.FOLDERS)
-					jr.JsonObj = serealizeJsonFolders(ms);
+					jr.JsonObj = deserializeJsonFolders(ms);
 				else if (jr.JsonKind == JsonResult.FILES)
-					jr.JsonObj = serealizeJsonFiles(ms);
+					jr.JsonObj = deserializeJsonFiles(ms);
 				else if (jr.JsonKind == JsonResult.UPLOAD)
-					jr.JsonObj = serealizeJsonUpload(ms);
+					jr.JsonObj = deserializeJsonUpload(ms);
 				else if (jr.JsonKind == JsonResult.FOLDER)
-					jr.JsonObj = serealizeJsonFolder(ms);
+					jr.JsonObj = deserializeJsonFolder(ms);
 				else if (jr.JsonKind == JsonResult.FILE)
-					jr.JsonObj = serealizeJsonFile(ms);
-				else if (jr.JsonKind == JsonResult.CANCEL_SIGNIN)
+					jr.JsonObj = deserializeJsonFile(ms);
+				else if (jr.JsonKind == JsonResult.BINARY)
 					jr.JsonObj = ms.ToArray();
 			}
 
-			public static object serealizeJsonFile(MemoryStream ms)
+			public static object deserializeJsonFile(MemoryStream ms)
 			{
 				DataContractJsonSerializer dcjsJson = new DataContractJsonSerializer(typeof(SDData_File));
 				return (SDData_File)dcjsJson.ReadObject(ms);
 			}
 
-			public static object serealizeJsonFiles(MemoryStream ms)
+			public static object deserializeJsonFiles(MemoryStream ms)
 			{
 				DataContractJsonSerializer dcjsJson = new DataContractJsonSerializer(typeof(SDFiles));
 				return (SDFiles)dcjsJson.ReadObject(ms);
 			}
-			public static object serealizeJsonFolders(MemoryStream ms)
+			public static object deserializeJsonFolders(MemoryStream ms)
 			{
 				DataContractJsonSerializer dcjsJson = new DataContractJsonSerializer(typeof(SDFolders));
 				return (SDFolders)dcjsJson.ReadObject(ms);
 			}
 
-			public static object serealizeJsonFolder(MemoryStream ms)
+			public static object deserializeJsonFolder(MemoryStream ms)
 			{
 				DataContractJsonSerializer dcjsJson = new DataContractJsonSerializer(typeof(SDData_Base));
 				return (SDData_Base)dcjsJson.ReadObject(ms);
 			}
 
-			public static object serealizeJsonUpload(MemoryStream ms)
+			public static object deserializeJsonUpload(MemoryStream ms)
 			{
 				DataContractJsonSerializer dcjsJson = new DataContractJsonSerializer(typeof(SDUpload));
 				return (SDUpload)dcjsJson.ReadObject(ms);
@@ -175,10 +175,10 @@ namespace FgwSkyDrive
 			public const int FILES = 1;
 			public const int FILE = 4;
 			/// <summary>
-			/// Reuses SDLib.CANCEL_SIGNIN (99) as the marker for raw-bytes results. It must stay
+			/// The marker for raw-bytes results, JsonKind.JSON_BINARY (99). It must stay
 			/// different from the JSON kinds 0 to 4.
 			/// </summary>
-			public const int CANCEL_SIGNIN = SDLib.CANCEL_SIGNIN;
+			public const int BINARY = FgwSkyDrive.JsonKind.JSON_BINARY;
 		#endregion
 
 		#region [メンバ]クラスインスタンス

@@ -45,7 +45,7 @@ namespace FgwSkyDrive
         /// <summary>
         /// Openイベント
         /// </summary>
-        private void Form2_Load(object sender, EventArgs e)
+        private void SDSignIn_Load(object sender, EventArgs e)
         {
             webBrowser1.Show();
 
@@ -171,7 +171,7 @@ namespace FgwSkyDrive
             this.Name = "SDSignIn";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "サインイン";
-            this.Load += new System.EventHandler(this.Form2_Load);
+            this.Load += new System.EventHandler(this.SDSignIn_Load);
             this.ResumeLayout(false);
         }
     }

@@ -100,7 +100,7 @@ namespace FgwSkyDrive
                 MemoryStream stream = new MemoryStream(e.Result);
                 // Fills sdrs.JsonResult in place; the callers treat a null JsonObj afterwards as a
                 // failure.
-                SDLib.serealizeJsonData(stream, sdrs.JsonResult);
+                SDLib.deserializeJsonData(stream, sdrs.JsonResult);
                 sdrs.Event.Set();
             }
         }
@@ -151,7 +151,7 @@ namespace FgwSkyDrive
             {
                 sdrs.Percent = PrBar.Maximum;
                 MemoryStream stream = new MemoryStream(e.Result);
-                SDLib.serealizeJsonData(stream, sdrs.JsonResult);
+                SDLib.deserializeJsonData(stream, sdrs.JsonResult);
                 sdrs.Event.Set();
             }
         }
