@@ -33,12 +33,11 @@ namespace FgwSkyDrive
 
             // A pair without '=' throws on e[1], and a repeated key throws in ToDictionary; values
             // are URL-decoded, keys are not.
-            var parameters =
+            Parameters =
                 source.Split('&')
                 .Select(e => e.Split('='))
                 .Select(e => new { Key = e[0], Value = HttpUtility.UrlDecode(e[1]) })
                 .ToDictionary(e => e.Key, e => e.Value);
-            Parameters = parameters;
             return Parameters;
         }
     }

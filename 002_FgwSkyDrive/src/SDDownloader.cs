@@ -306,7 +306,7 @@ namespace FgwSkyDrive
 					{
 						PrBar.Value = e.ProgressPercentage;
 					}
-					string str = String.Format("{0} {1}%", (string)e.UserState, PrBar.Value);
+					string str = String.Format("{0} {1}%", e.UserState, PrBar.Value);
 					LblText.Text = str;
 				}
 
@@ -334,10 +334,9 @@ namespace FgwSkyDrive
 						for (int i = 0; i < sdFiles.data.Count; ++i)
 						{
 							SDData_File dataFile = sdFiles.data[i];
-							object dValue = dataFile;
 
 							ListViewItem li = new ListViewItem(dataFile.name);
-							li.Tag = dValue;
+							li.Tag = dataFile;
 							FileList.Items.Add(li);
 							li.SubItems.Add(dataFile.UpdatedTime.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"));
 						}
@@ -512,7 +511,7 @@ namespace FgwSkyDrive
 				// 改修 ver.20「存在しないファイルを上書きしてダウンロードした場合の%はみ出し対策」Start
 				// 中断した場合は数値を出さないように修正
 				if (!_cancel) {
-					str = String.Format("{0} {1}%", (string)e.UserState, PrBar.Value);
+					str = String.Format("{0} {1}%", e.UserState, PrBar.Value);
 				}
 				else {
 					str = (string)e.UserState;

@@ -134,30 +134,30 @@ namespace FgwSkyDrive
 			public static object deserializeJsonFile(MemoryStream ms)
 			{
 				DataContractJsonSerializer dcjsJson = new DataContractJsonSerializer(typeof(SDData_File));
-				return (SDData_File)dcjsJson.ReadObject(ms);
+				return dcjsJson.ReadObject(ms);
 			}
 
 			public static object deserializeJsonFiles(MemoryStream ms)
 			{
 				DataContractJsonSerializer dcjsJson = new DataContractJsonSerializer(typeof(SDFiles));
-				return (SDFiles)dcjsJson.ReadObject(ms);
+				return dcjsJson.ReadObject(ms);
 			}
 			public static object deserializeJsonFolders(MemoryStream ms)
 			{
 				DataContractJsonSerializer dcjsJson = new DataContractJsonSerializer(typeof(SDFolders));
-				return (SDFolders)dcjsJson.ReadObject(ms);
+				return dcjsJson.ReadObject(ms);
 			}
 
 			public static object deserializeJsonFolder(MemoryStream ms)
 			{
 				DataContractJsonSerializer dcjsJson = new DataContractJsonSerializer(typeof(SDData_Base));
-				return (SDData_Base)dcjsJson.ReadObject(ms);
+				return dcjsJson.ReadObject(ms);
 			}
 
 			public static object deserializeJsonUpload(MemoryStream ms)
 			{
 				DataContractJsonSerializer dcjsJson = new DataContractJsonSerializer(typeof(SDUpload));
-				return (SDUpload)dcjsJson.ReadObject(ms);
+				return dcjsJson.ReadObject(ms);
 			}
 		#endregion  --[ここまで]便利メソッド
 	}

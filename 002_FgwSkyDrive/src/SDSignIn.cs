@@ -130,7 +130,6 @@ namespace FgwSkyDrive
                 }
                 else if (respon.ContainsKey("error"))
                 {
-                    String error = respon["error"];
                     // A redirect with neither access_token nor error leaves the dialog open and
                     // Session null.
                     DialogResult = DialogResult.Abort;

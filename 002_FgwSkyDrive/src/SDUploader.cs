@@ -596,8 +596,7 @@ namespace FgwSkyDrive
             {
                 // The Base64 text is ASCII, so its UTF-8 bytes equal its length and the size check
                 // above holds for the body.
-                string fname = strTxtBase64; // 文字列
-                sdu = UploadFgwFile(sender, fgwFolder.upload_location, strTxtUp, UTF8Encoding.UTF8.GetBytes(fname));
+                sdu = UploadFgwFile(sender, fgwFolder.upload_location, strTxtUp, UTF8Encoding.UTF8.GetBytes(strTxtBase64));
             }
             else // Zip
             {
@@ -638,7 +637,7 @@ namespace FgwSkyDrive
             // After cancel the percent is left off, since cancel sets the progress to 0.
             if (!this._cancel)
             {
-                strVal = string.Format("{0} {1}%", (string)e.UserState, this.PrBar.Value); 
+                strVal = string.Format("{0} {1}%", e.UserState, this.PrBar.Value); 
             }
             else
             {
