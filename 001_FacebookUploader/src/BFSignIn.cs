@@ -124,7 +124,6 @@ namespace FacebookUploader
         /// </summary>
         private string GetAccessToken(string code)
         {
-            string url;
             dynamic tokenArgs = new ExpandoObject();
             tokenArgs.client_id = OAuthEndpointInfo.ClientID;
             tokenArgs.client_secret = OAuthEndpointInfo.ClientSecret;
@@ -132,8 +131,7 @@ namespace FacebookUploader
             tokenArgs.redirect_uri = OAuthEndpointInfo.ReturnUrl.ToString();
 
             dynamic result = FacebookClient.Post("/oauth/access_token", tokenArgs);
-            url = result["access_token"];
-            return url;
+            return result["access_token"];
         }
 
         /// <summary>

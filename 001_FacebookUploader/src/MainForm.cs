@@ -198,7 +198,7 @@ namespace FacebookUploader
                 dynamic parameters = new ExpandoObject();
 
                 parameters.name = this.commentTextBox.Text;
-                parameters.souce = media;
+                parameters.source = media;
 
                 dynamic privacyParam = null;
 
@@ -226,7 +226,7 @@ namespace FacebookUploader
                 // The flag is set only after the request is built, so a failure while reading the
                 // file or building parameters never blocks closing.
                 IsUploading = true;
-                Task<dynamic> task = this.FacebookClient.PostTaskAsync("/v2.0/me/photos", parameters);
+                this.FacebookClient.PostTaskAsync("/v2.0/me/photos", parameters);
             }
             catch (IOException)
             {

@@ -50,12 +50,10 @@ namespace FacebookUploader.Common
         /// </summary>
         public static string SerializeToJson(ExpandoObject obj)
         {
-            var json = string.Empty;
             var serializer = new JavaScriptSerializer();
             var converters = new[] { new ExpandoJSONConverter() };
             serializer.RegisterConverters(converters);
-            json = serializer.Serialize(obj);
-            return json;
+            return serializer.Serialize(obj);
         }
     }
 }
