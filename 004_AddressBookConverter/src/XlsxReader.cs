@@ -53,7 +53,7 @@ namespace AddressBookConverter
             foreach (var cell in row.Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>())
             {
                 var colName = GetColumnName(cell.CellReference);
-                var colIndexOfSheet = colName.Convert26DecimalToNumber() - 1; ;
+                var colIndexOfSheet = colName.Convert26DecimalToNumber() - 1;
 
                 //  列が歯抜けなら、空白セルを補って同じ列数にする
                 while (colIndex < colIndexOfSheet)
