@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.IO;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Facebook;
 using FacebookUploader.Common;
